@@ -28,18 +28,18 @@ namespace ECTTests
         [Fact]
         public void EinstellungenKommenAusDerDatei()
         {
-            Einstellungen.Lade(SchreibeDatei(EinstellungenXml));
+            ECTEngine.Einstellungen.Lade(SchreibeDatei(EinstellungenXml));
 
-            Assert.Equal(new[] { "Erlöse" }, Einstellungen.EinnahmenKonten);
-            Assert.Equal(new[] { "Miete", "Porto" }, Einstellungen.AusgabenKonten);
-            Assert.Equal(3, Einstellungen.Betriebe.Count);
-            Assert.Equal("Bank", Einstellungen.Bestandskonten.Single().Name);
-            Assert.Equal(100.5m, Einstellungen.Bestandskonten[0].Saldo[2024]);
+            Assert.Equal(new[] { "Erlöse" }, ECTEngine.Einstellungen.EinnahmenKonten);
+            Assert.Equal(new[] { "Miete", "Porto" }, ECTEngine.Einstellungen.AusgabenKonten);
+            Assert.Equal(3, ECTEngine.Einstellungen.Betriebe.Count);
+            Assert.Equal("Bank", ECTEngine.Einstellungen.Bestandskonten.Single().Name);
+            Assert.Equal(100.5m, ECTEngine.Einstellungen.Bestandskonten[0].Saldo[2024]);
 
-            Einstellungen.Lade(Path.Combine(Path.GetTempPath(), "fehlt-" + Guid.NewGuid() + ".xml"));
+            ECTEngine.Einstellungen.Lade(Path.Combine(Path.GetTempPath(), "fehlt-" + Guid.NewGuid() + ".xml"));
 
-            Assert.Empty(Einstellungen.EinnahmenKonten);
-            Assert.Empty(Einstellungen.Bestandskonten);
+            Assert.Empty(ECTEngine.Einstellungen.EinnahmenKonten);
+            Assert.Empty(ECTEngine.Einstellungen.Bestandskonten);
         }
 
         [Fact]

@@ -181,6 +181,51 @@ namespace ECTBridge
             return ZeigeBuchungDialog(pDocBridge, bAusgaben, hWndOwner, nVorlagenSlot);
         }
 
+        /// <summary>
+        /// Erfasst eine neue Buchung im Buchungsdialog (nVorlagenSlot -1: ohne Vorlage); 1 wenn sie
+        /// mit OK übernommen wurde, sonst 0.
+        /// </summary>
+        private static int ZeigeBuchungDialog(IntPtr pDocBridge, int bAusgaben, IntPtr hWndOwner, int nVorlagenSlot)
+        {
+            EngineHost host = DocBridge.HoleHost(pDocBridge);
+            if (host == null)
+                return 0;
+
+            BuchungsDocument doc = host.Engine;
+            Buchung buchung = new Buchung();
+            buchung.Art = bAusgaben != 0 ? Buchungsart.Ausgabe : Buchungsart.Einnahme;
+            buchung.Datum = DateTime.Today;
+            buchung.Belegnummer = (bAusgaben != 0 ? doc.LaufendeBelegnrAusgaben : doc.LaufendeBelegnrEinnahmen).ToString();
+            if (!ECTViews.BuchungDialog.Zeige(buchung, nVorlagenSlot, hWndOwner))
+                return 0;
+
+            // The running voucher number advances only for a booking that was really added.
+            doc.Buchungen.Add(buchung);
+            if (bAusgaben != 0)
+                doc.LaufendeBelegnrAusgaben++;
+            else
+                doc.LaufendeBelegnrEinnahmen++;
+            doc.Sort();
+            DocBridge.SchreibeEngineNachNativ(pDocBridge);
+            ECTViews.Journal.JournalEmbed.AktualisiereAlle(null);
+            return 1;
+        }
+
+        /// <summary>Aufruf der nativen Seite beim Öffnen des Journals eines Dokumentfensters: verbindet dessen Aktionen mit der Bridge.</summary>
+        public static void ECT_VerbindeJournal(IntPtr pDocBridge, IntPtr hWnd)
+        {
+            global::JournalEventHandler handler = new global::JournalEventHandler();
+            handler.m_pBridge = pDocBridge;
+            handler.m_hwnd = hWnd;
+            ECTViews.Journal.JournalEmbed journal = ECTViews.Journal.JournalEmbed.FuerFenster(hWnd);
+            journal.Bearbeiten += handler.OnBearbeiten;
+            journal.Umwandeln += handler.OnUmwandeln;
+            journal.LoeschenMehrere += handler.OnLoeschenMehrere;
+            journal.Kopieren += handler.OnKopieren;
+            journal.KopierenMitNeuerBelegnummer += handler.OnKopierenMitNeuerBelegnummer;
+            journal.AfaAbgang += handler.OnAfaAbgang;
+        }
+
         /// <summary>Liest ein natives Array von char*-Zeigern; leere Zeiger werden zu Leerstrings.</summary>
         public static List<string> StringListe(IntPtr pArray, int nCount)
         {
@@ -231,22 +276,22 @@ namespace ECTBridge
 
         public static int ECT_AnzahlEinnahmenKonten()
         {
-            return Einstellungen.EinnahmenKonten.Count;
+            return ECTEngine.Einstellungen.EinnahmenKonten.Count;
         }
 
         public static int ECT_AnzahlAusgabenKonten()
         {
-            return Einstellungen.AusgabenKonten.Count;
+            return ECTEngine.Einstellungen.AusgabenKonten.Count;
         }
 
         public static int ECT_AnzahlBetriebe()
         {
-            return Einstellungen.Betriebe.Count;
+            return ECTEngine.Einstellungen.Betriebe.Count;
         }
 
         public static int ECT_AnzahlBestandskonten()
         {
-            return Einstellungen.Bestandskonten.Count;
+            return ECTEngine.Einstellungen.Bestandskonten.Count;
         }
 
         /// <summary>Liefert den Saldo eines Bestandskontos für ein Jahr in Cent; 1 wenn vorhanden, sonst 0.</summary>
@@ -257,7 +302,7 @@ namespace ECTBridge
 
             // Writes 0 first, so every early return leaves a defined output.
             Marshal.WriteInt32(centOut, 0);
-            IReadOnlyList<Bestandskonto> konten = Einstellungen.Bestandskonten;
+            IReadOnlyList<Bestandskonto> konten = ECTEngine.Einstellungen.Bestandskonten;
             if (index < 0 || index >= konten.Count)
                 return 0;
 

@@ -141,6 +141,16 @@ namespace ECTBridge
             return d;
         }
 
+        /// <summary>Erzeugt eine managed Buchung der angegebenen Art aus einer nativen CBuchung.</summary>
+        public static Buchung BuchungAusNativ(IntPtr pNative, Buchungsart art)
+        {
+            // The native booking holds no kind of its own; it comes from the list the node is in.
+            Buchung b = new Buchung();
+            b.Art = art;
+            AktualisiereAusNativ(pNative, b);
+            return b;
+        }
+
         /// <summary>Überträgt die Felder einer nativen CBuchung in eine bestehende managed Buchung.</summary>
         public static void AktualisiereAusNativ(IntPtr pNative, Buchung managed)
         {
@@ -166,6 +176,47 @@ namespace ECTBridge
             managed.Bestandskonto = BridgeHelpers.ReadCStringMember(pNative, 64);
             managed.Betrieb = BridgeHelpers.ReadCStringMember(pNative, 68);
             managed.Erweiterungen = ErweiterungStore.AusPipeFormat(BridgeHelpers.ReadCStringMember(pNative, 56));
+        }
+
+        /// <summary>Schreibt eine managed Buchung in eine native CBuchung; Gegenstück zu AktualisiereAusNativ.</summary>
+        public static void SchreibeNachNativ(IntPtr pNative, Buchung managed)
+        {
+            // Same offsets as AktualisiereAusNativ; the next pointer at 36 is left to the callers.
+            Marshal.WriteInt32(pNative, 4, (int)managed.BruttoBetrag.InCent);
+            Marshal.WriteInt32(pNative, 8, managed.BruttoBetrag.MwstPromille);
+            SchreibeZeit(IntPtr.Add(pNative, 24), managed.Datum);
+            SetzeCStringMember(pNative, 20, managed.Beschreibung);
+            SetzeCStringMember(pNative, 32, managed.Konto);
+            SetzeCStringMember(pNative, 40, managed.Belegnummer);
+            Marshal.WriteInt32(pNative, 12, managed.AfaNr);
+            Marshal.WriteInt32(pNative, 16, managed.AfaJahre);
+            Marshal.WriteInt32(pNative, 44, managed.AfaRestwertCent);
+            Marshal.WriteInt32(pNative, 48, managed.AfaDegressiv ? 1 : 0);
+            Marshal.WriteInt32(pNative, 52, managed.AfaSatz);
+            Marshal.WriteInt32(pNative, 60, (int)managed.AfaGenauigkeit);
+            SetzeCStringMember(pNative, 64, managed.Bestandskonto);
+            SetzeCStringMember(pNative, 68, managed.Betrieb);
+            SetzeCStringMember(pNative, 56, managed.Erweiterungen.ZuPipeFormat());
+        }
+
+        /// <summary>Schreibt eine managed Dauerbuchung in eine native CDauerbuchung; Gegenstück zu DauerbuchungAusNativ.</summary>
+        public static void SchreibeNachNativ(IntPtr pNative, Dauerbuchung managed)
+        {
+            // Same offsets as DauerbuchungAusNativ; the next pointer at 56 is left to the callers.
+            Marshal.WriteInt32(pNative, 4, (int)managed.BruttoBetrag.InCent);
+            Marshal.WriteInt32(pNative, 8, managed.BruttoBetrag.MwstPromille);
+            Marshal.WriteInt32(pNative, 16, (int)managed.Art);
+            SetzeCStringMember(pNative, 12, managed.Beschreibung);
+            Marshal.WriteInt32(pNative, 20, (int)managed.Intervall);
+            SchreibeZeit(IntPtr.Add(pNative, 24), managed.VonDatum);
+            SchreibeZeit(IntPtr.Add(pNative, 32), managed.BisDatum);
+            Marshal.WriteInt32(pNative, 40, managed.Buchungstag);
+            SchreibeZeit(IntPtr.Add(pNative, 44), managed.AusgefuehrtBis);
+            SetzeCStringMember(pNative, 52, managed.Konto);
+            SetzeCStringMember(pNative, 60, managed.Belegnummer);
+            SetzeCStringMember(pNative, 68, managed.Bestandskonto);
+            SetzeCStringMember(pNative, 72, managed.Betrieb);
+            SetzeCStringMember(pNative, 64, managed.Erweiterungen.ZuPipeFormat());
         }
 
         /// <summary>Legt eine neue native CBuchung aus einer managed Buchung an (ohne Nachfolger).</summary>
@@ -276,6 +327,83 @@ namespace ECTBridge
     /// <summary>Verbindet das native Dokument-Objekt (CEasyCashDocBridge) mit seinem EngineHost.</summary>
     public static partial class DocBridge
     {
+        /// <summary>
+        /// Hosts by the key each native document holds at offset 80452; keys start at 1, so a
+        /// zeroed document has none.
+        /// </summary>
+        private static readonly Dictionary<int, EngineHost> _hosts = new Dictionary<int, EngineHost>();
+        private static int _letzterSchluessel;
+
+        /// <summary>Das Bridge-Objekt ist das native Dokument selbst.</summary>
+        public static IntPtr AlsBridge(IntPtr pDoc)
+        {
+            return pDoc;
+        }
+
+        /// <summary>Aufruf der nativen Seite beim Anlegen eines Dokuments: legt dessen EngineHost an.</summary>
+        public static void ErzeugeHost(IntPtr pDoc)
+        {
+            IntPtr pBridge = AlsBridge(pDoc);
+            int schluessel = ++_letzterSchluessel;
+            _hosts[schluessel] = new EngineHost();
+            Marshal.WriteInt32(pBridge, 80452, schluessel);
+        }
+
+        /// <summary>Der EngineHost des Bridge-Objekts; null ohne Objekt oder bei unbekanntem Schlüssel.</summary>
+        public static EngineHost HoleHost(IntPtr pBridge)
+        {
+            return pBridge == IntPtr.Zero ? null : HoleHost(Marshal.ReadInt32(pBridge, 80452));
+        }
+
+        internal static EngineHost HoleHost(int schluessel)
+        {
+            EngineHost host;
+            return _hosts.TryGetValue(schluessel, out host) ? host : null;
+        }
+
+        /// <summary>Gegenstück zu SyncFromNative: schreibt Buchungen, Dauerbuchungen und Dokumentfelder der Engine ins native Dokument.</summary>
+        public static void SchreibeEngineNachNativ(IntPtr pBridge)
+        {
+            EngineHost host = HoleHost(pBridge);
+            BuchungsDocument engine = host.Engine;
+            List<Buchung> einnahmen = engine.Buchungen.FindAll(b => b.Art == Buchungsart.Einnahme);
+            List<Buchung> ausgaben = engine.Buchungen.FindAll(b => b.Art != Buchungsart.Einnahme);
+            IntPtr pEinnahmen = NativeKonvertierung.NativeListe(einnahmen);
+            IntPtr pAusgaben = NativeKonvertierung.NativeListe(ausgaben);
+            ErsetzeNativeListen(pBridge, pEinnahmen, pAusgaben, NativeKonvertierung.NativeListe(engine.Dauerbuchungen));
+
+            // The managed bookings stay the same objects; only the native nodes they map to are new.
+            host.Reset();
+            Verknuepfe(host, pEinnahmen, einnahmen);
+            Verknuepfe(host, pAusgaben, ausgaben);
+
+            // The same fields and offsets that SpiegleDokumentfelder reads.
+            Marshal.WriteInt32(pBridge, 224, engine.Buchungszaehler);
+            Marshal.WriteInt32(pBridge, 232, engine.LaufendeBelegnrEinnahmen);
+            Marshal.WriteInt32(pBridge, 236, engine.LaufendeBelegnrAusgaben);
+            Marshal.WriteInt32(pBridge, 264, engine.LaufendeBelegnrBank);
+            Marshal.WriteInt32(pBridge, 268, engine.LaufendeBelegnrKasse);
+            Marshal.WriteInt32(pBridge, 240, engine.Jahr);
+            NativeKonvertierung.SetzeCStringMember(pBridge, 244, engine.Waehrung);
+            NativeKonvertierung.SetzeCStringMember(pBridge, 248, engine.UrspruenglicheWaehrung);
+            Marshal.WriteInt32(pBridge, 252, (int)engine.GlobaleAfaGenauigkeit);
+            Marshal.WriteInt32(pBridge, 260, engine.DokumentVersion);
+            Marshal.WriteInt32(pBridge, 80440, engine.BackupNachfrageIntervallTage);
+            NativeKonvertierung.SchreibeZeit(IntPtr.Add(pBridge, 80444), engine.BackupNachfrageTermin);
+            NativeKonvertierung.SetzeCStringMember(pBridge, 256, engine.Erweiterungen.ZuPipeFormat());
+        }
+
+        /// <summary>Verknüpft die Knoten einer von NativeListe gebauten Liste der Reihe nach mit ihren Buchungen.</summary>
+        private static void Verknuepfe(EngineHost host, IntPtr pKopf, List<Buchung> buchungen)
+        {
+            IntPtr p = pKopf;
+            foreach (Buchung b in buchungen)
+            {
+                host.LinkBuchung(p, b);
+                p = Marshal.ReadIntPtr(p, 36);
+            }
+        }
+
         public static BuchungsDocument GetEngine(IntPtr pBridge)
         {
             return HoleHost(pBridge).Engine;
