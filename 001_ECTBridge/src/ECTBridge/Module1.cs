@@ -180,7 +180,7 @@ internal static class Module1
     /// <summary>Zeigt die Buchung am Index im Buchungsdialog; 1 bei OK, 0 bei Abbruch oder ungültigem Index.</summary>
     private static unsafe int ZeigeBuchungDialog(CEasyCashDocBridge* bridge, int index, int nVorlagenSlot, HWND__* owner)
     {
-        global::ECTEngine.BuchungsDocument doc = bridge == null ? null : HoleBuchungsDocument(*(int*)((nint)bridge + 80452));
+        global::ECTEngine.BuchungsDocument doc = global::ECTBridge.DocBridge.HoleHost((nint)bridge)?.Engine;
         // The dialog writes into the booking only on OK, so a cancel leaves everything as it was.
         if (doc == null || index < 0 || index >= doc.Buchungen.Count
             || !global::ECTViews.BuchungDialog.Zeige(doc.Buchungen[index], nVorlagenSlot, (nint)owner))
@@ -199,7 +199,7 @@ internal static class Module1
         {
             return false;
         }
-        global::ECTEngine.BuchungsDocument doc = HoleBuchungsDocument(*(int*)((nint)bridge + 80452));
+        global::ECTEngine.BuchungsDocument doc = global::ECTBridge.DocBridge.HoleHost((nint)bridge).Engine;
         var gruppen = new global::System.Collections.Generic.HashSet<string>(
             buchungen.Select(b => b.Gruppe).Where(g => g.Length > 0));
         // Chosen bookings are matched by Uuid, so the journal may hand over copies.
