@@ -182,6 +182,15 @@ namespace ECTTests
             BuchungDialog.Antwort = false;
             journal.Kopieren(b);
             Assert.Equal(2, doc.Buchungen.Count);
+
+            // The handler in the bridge's own namespace copies the same way.
+            var handler = new ECTBridge.JournalEventHandler { m_pBridge = pDoc };
+            handler.OnKopieren(b);
+            handler.OnKopierenMitNeuerBelegnummer(b);
+            Assert.Equal(2, doc.Buchungen.Count);
+            BuchungDialog.Antwort = true;
+            handler.OnKopieren(b);
+            Assert.Equal(3, doc.Buchungen.Select(x => x.Uuid).Distinct().Count());
         }
 
         [Fact]

@@ -80,6 +80,8 @@ namespace ECTBridge
             }
             global::ECTEngine.BuchungsDocument doc = Module1.HoleBuchungsDocument(*(int*)((nint)ptr + 80452));
             global::ECTEngine.Buchung buchung = b.Clone();
+            // A fresh Uuid keeps the copy apart from the original, also in the saved file.
+            buchung.Uuid = global::System.Guid.NewGuid();
             // The copy is taken out of its group before insertion, so it is not linked to the
             // original's group.
             buchung.EntferneGruppe();
@@ -88,8 +90,12 @@ namespace ECTBridge
             // of the list. It is then passed to the dialog after synchronisation.
             int num = doc.Buchungen.IndexOf(buchung);
             Module1.SynchronisiereDokument(ptr);
-            // If the dialog is cancelled, the copy stays in the document.
-            Module1.ECT_ShowBuchungBearbeitenDialog(ptr, num, (HWND__*)m_hwnd);
+            // If the dialog is cancelled, the copy is removed again.
+            if (Module1.ECT_ShowBuchungBearbeitenDialog(ptr, num, (HWND__*)m_hwnd) == 0)
+            {
+                doc.Buchungen.Remove(buchung);
+                Module1.SynchronisiereDokument(ptr);
+            }
             global::ECTViews.Journal.JournalHost.AktualisiereOffenesJournal(null);
             global::System.GC.KeepAlive(this);
         }
@@ -104,13 +110,18 @@ namespace ECTBridge
             }
             global::ECTEngine.BuchungsDocument buchungsDocument = Module1.HoleBuchungsDocument(*(int*)((nint)cEasyCashDocBridge + 80452));
             global::ECTEngine.Buchung buchung = b.Clone();
+            buchung.Uuid = global::System.Guid.NewGuid();
             buchung.EntferneGruppe();
             // Art 0 selects the income counter; every other value selects the expense counter.
             buchung.Belegnummer = ((buchung.Art != 0) ? buchungsDocument.LaufendeBelegnrAusgaben.ToString() : buchungsDocument.LaufendeBelegnrEinnahmen.ToString());
             buchungsDocument.Buchungen.Add(buchung);
             int num = buchungsDocument.Buchungen.IndexOf(buchung);
             Module1.SynchronisiereDokument(cEasyCashDocBridge);
-            Module1.ECT_ShowBuchungBearbeitenDialog(cEasyCashDocBridge, num, (HWND__*)m_hwnd);
+            if (Module1.ECT_ShowBuchungBearbeitenDialog(cEasyCashDocBridge, num, (HWND__*)m_hwnd) == 0)
+            {
+                buchungsDocument.Buchungen.Remove(buchung);
+                Module1.SynchronisiereDokument(cEasyCashDocBridge);
+            }
             global::ECTViews.Journal.JournalHost.AktualisiereOffenesJournal(null);
             global::System.GC.KeepAlive(this);
         }
