@@ -12,7 +12,7 @@ internal struct HWND__
 /// Gemeinsame Aktionen der Journal-Handler: Dokument zum Schlüssel, Buchungsdialoge, Löschen mit
 /// Gruppenabfrage und AfA-Abgang. Jede Änderung wird ins native Dokument zurückgeschrieben.
 /// </summary>
-internal static class Module1
+internal static class JournalAktionen
 {
     public static global::ECTEngine.BuchungsDocument HoleBuchungsDocument(int schluessel)
     {

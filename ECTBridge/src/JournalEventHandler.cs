@@ -7,16 +7,16 @@ internal class JournalEventHandler
     {
         // m_pBridge holds a native CEasyCashDocBridge address; zero means no document is attached,
         // and every handler then returns without doing anything.
-        CEasyCashDocBridge* cEasyCashDocBridge = (CEasyCashDocBridge*)(void*)m_pBridge;
-        if (cEasyCashDocBridge != null && b != null)
+        CEasyCashDocBridge* bridge = (CEasyCashDocBridge*)m_pBridge;
+        if (bridge != null && b != null)
         {
             // The int stored at byte offset 80452 of the bridge is the key HoleBuchungsDocument
             // uses to find the managed document. The booking is looked up by FindeBuchungIndex,
             // and a negative result means it is no longer in that document.
-            int num = Module1.FindeBuchungIndex(Module1.HoleBuchungsDocument(*(int*)((nint)cEasyCashDocBridge + 80452)), b);
+            int index = JournalAktionen.FindeBuchungIndex(JournalAktionen.HoleBuchungsDocument(*(int*)((nint)bridge + 80452)), b);
             // The journals are refreshed only when the dialog returns nonzero. Zero leaves the
             // views as they are.
-            if (num >= 0 && Module1.ECT_ShowBuchungBearbeitenDialog(cEasyCashDocBridge, num, (HWND__*)(void*)m_hwnd) != 0)
+            if (index >= 0 && JournalAktionen.ECT_ShowBuchungBearbeitenDialog(bridge, index, (HWND__*)m_hwnd) != 0)
             {
                 global::ECTViews.Journal.JournalEmbed.AktualisiereAlle(null);
             }
@@ -32,12 +32,12 @@ internal class JournalEventHandler
 
     public unsafe void OnUmwandeln(global::ECTEngine.Buchung b, int nVorlagenSlot)
     {
-        CEasyCashDocBridge* cEasyCashDocBridge = (CEasyCashDocBridge*)(void*)m_pBridge;
-        if (cEasyCashDocBridge != null && b != null)
+        CEasyCashDocBridge* bridge = (CEasyCashDocBridge*)m_pBridge;
+        if (bridge != null && b != null)
         {
-            int num = Module1.FindeBuchungIndex(Module1.HoleBuchungsDocument(*(int*)((nint)cEasyCashDocBridge + 80452)), b);
+            int index = JournalAktionen.FindeBuchungIndex(JournalAktionen.HoleBuchungsDocument(*(int*)((nint)bridge + 80452)), b);
             // nVorlagenSlot is passed through unchanged; this method does not check its range.
-            if (num >= 0 && Module1.ECT_ShowBuchungUmwandelnDialog(cEasyCashDocBridge, num, nVorlagenSlot, (HWND__*)(void*)m_hwnd) != 0)
+            if (index >= 0 && JournalAktionen.ECT_ShowBuchungUmwandelnDialog(bridge, index, nVorlagenSlot, (HWND__*)m_hwnd) != 0)
             {
                 global::ECTViews.Journal.JournalEmbed.AktualisiereAlle(null);
             }
@@ -51,8 +51,8 @@ internal class JournalEventHandler
 
     public unsafe void OnLoeschenMehrere(global::System.Collections.Generic.IList<global::ECTEngine.Buchung> buchungen)
     {
-        CEasyCashDocBridge* cEasyCashDocBridge = (CEasyCashDocBridge*)(void*)m_pBridge;
-        if (cEasyCashDocBridge == null)
+        CEasyCashDocBridge* bridge = (CEasyCashDocBridge*)m_pBridge;
+        if (bridge == null)
         {
             global::System.GC.KeepAlive(this);
             return;
@@ -60,7 +60,7 @@ internal class JournalEventHandler
         // The bridge call decides whether the deletion happens, including any group prompt. The
         // journals are refreshed only when it returns true. buchungen is passed as is, even when
         // it is null or empty.
-        if (Module1.ECTBridge_LoescheBuchungenMitGruppenAbfrage(cEasyCashDocBridge, buchungen))
+        if (JournalAktionen.ECTBridge_LoescheBuchungenMitGruppenAbfrage(bridge, buchungen))
         {
             global::ECTViews.Journal.JournalEmbed.AktualisiereAlle(null);
         }
@@ -69,10 +69,10 @@ internal class JournalEventHandler
 
     public unsafe void OnKopieren(global::ECTEngine.Buchung b)
     {
-        CEasyCashDocBridge* cEasyCashDocBridge = (CEasyCashDocBridge*)(void*)m_pBridge;
-        if (cEasyCashDocBridge != null && b != null)
+        CEasyCashDocBridge* bridge = (CEasyCashDocBridge*)m_pBridge;
+        if (bridge != null && b != null)
         {
-            global::ECTEngine.BuchungsDocument doc = Module1.HoleBuchungsDocument(*(int*)((nint)cEasyCashDocBridge + 80452));
+            global::ECTEngine.BuchungsDocument doc = JournalAktionen.HoleBuchungsDocument(*(int*)((nint)bridge + 80452));
             // The copy gets a fresh Uuid so that FindeBuchungIndex can tell it apart from the
             // original.
             global::ECTEngine.Buchung buchung = b.Clone();
@@ -82,9 +82,9 @@ internal class JournalEventHandler
             // synchronised before the dialog opens. That is why the index is looked up afresh only
             // after SynchronisiereDokument.
             doc.Sort();
-            Module1.SynchronisiereDokument(cEasyCashDocBridge);
-            int num = Module1.FindeBuchungIndex(doc, buchung);
-            if (Module1.ECT_ShowBuchungBearbeitenDialog(cEasyCashDocBridge, num, (HWND__*)(void*)m_hwnd) != 0)
+            JournalAktionen.SynchronisiereDokument(bridge);
+            int index = JournalAktionen.FindeBuchungIndex(doc, buchung);
+            if (JournalAktionen.ECT_ShowBuchungBearbeitenDialog(bridge, index, (HWND__*)m_hwnd) != 0)
             {
                 global::ECTViews.Journal.JournalEmbed.AktualisiereAlle(null);
             }
@@ -93,12 +93,12 @@ internal class JournalEventHandler
                 // If the dialog is cancelled, the copy is removed again. Its index is looked up
                 // once more because the dialog may have moved it, and the document is then
                 // synchronised a second time so native and managed state agree.
-                int num2 = Module1.FindeBuchungIndex(doc, buchung);
-                if (num2 >= 0)
+                int indexNachDialog = JournalAktionen.FindeBuchungIndex(doc, buchung);
+                if (indexNachDialog >= 0)
                 {
-                    doc.Buchungen.RemoveAt(num2);
+                    doc.Buchungen.RemoveAt(indexNachDialog);
                 }
-                Module1.SynchronisiereDokument(cEasyCashDocBridge);
+                JournalAktionen.SynchronisiereDokument(bridge);
             }
             global::System.GC.KeepAlive(this);
         }
@@ -110,31 +110,31 @@ internal class JournalEventHandler
 
     public unsafe void OnKopierenMitNeuerBelegnummer(global::ECTEngine.Buchung b)
     {
-        CEasyCashDocBridge* cEasyCashDocBridge = (CEasyCashDocBridge*)(void*)m_pBridge;
-        if (cEasyCashDocBridge != null && b != null)
+        CEasyCashDocBridge* bridge = (CEasyCashDocBridge*)m_pBridge;
+        if (bridge != null && b != null)
         {
-            global::ECTEngine.BuchungsDocument buchungsDocument = Module1.HoleBuchungsDocument(*(int*)((nint)cEasyCashDocBridge + 80452));
+            global::ECTEngine.BuchungsDocument buchungsDocument = JournalAktionen.HoleBuchungsDocument(*(int*)((nint)bridge + 80452));
             global::ECTEngine.Buchung buchung = b.Clone();
             buchung.Uuid = global::System.Guid.NewGuid();
-            // Art 0 takes the running income voucher number and any other Art takes the expense
+            // Einnahme takes the running income voucher number and any other Art takes the expense
             // one. Only the number is copied in here; this method does not advance the counter.
-            buchung.Belegnummer = ((buchung.Art != 0) ? buchungsDocument.LaufendeBelegnrAusgaben.ToString() : buchungsDocument.LaufendeBelegnrEinnahmen.ToString());
+            buchung.Belegnummer = ((buchung.Art != global::ECTEngine.Buchungsart.Einnahme) ? buchungsDocument.LaufendeBelegnrAusgaben.ToString() : buchungsDocument.LaufendeBelegnrEinnahmen.ToString());
             buchungsDocument.Buchungen.Add(buchung);
             buchungsDocument.Sort();
-            Module1.SynchronisiereDokument(cEasyCashDocBridge);
-            int num = Module1.FindeBuchungIndex(buchungsDocument, buchung);
-            if (Module1.ECT_ShowBuchungBearbeitenDialog(cEasyCashDocBridge, num, (HWND__*)(void*)m_hwnd) != 0)
+            JournalAktionen.SynchronisiereDokument(bridge);
+            int index = JournalAktionen.FindeBuchungIndex(buchungsDocument, buchung);
+            if (JournalAktionen.ECT_ShowBuchungBearbeitenDialog(bridge, index, (HWND__*)m_hwnd) != 0)
             {
                 global::ECTViews.Journal.JournalEmbed.AktualisiereAlle(null);
             }
             else
             {
-                int num2 = Module1.FindeBuchungIndex(buchungsDocument, buchung);
-                if (num2 >= 0)
+                int indexNachDialog = JournalAktionen.FindeBuchungIndex(buchungsDocument, buchung);
+                if (indexNachDialog >= 0)
                 {
-                    buchungsDocument.Buchungen.RemoveAt(num2);
+                    buchungsDocument.Buchungen.RemoveAt(indexNachDialog);
                 }
-                Module1.SynchronisiereDokument(cEasyCashDocBridge);
+                JournalAktionen.SynchronisiereDokument(bridge);
             }
             global::System.GC.KeepAlive(this);
         }
@@ -146,22 +146,21 @@ internal class JournalEventHandler
 
     public unsafe void OnAfaAbgang(global::ECTEngine.Buchung b)
     {
-        CEasyCashDocBridge* ptr = (CEasyCashDocBridge*)(void*)m_pBridge;
-        if (ptr != null && b != null)
+        CEasyCashDocBridge* bridge = (CEasyCashDocBridge*)m_pBridge;
+        if (bridge != null && b != null)
         {
-            global::ECTEngine.BuchungsDocument buchungsDocument = Module1.HoleBuchungsDocument(*(int*)((nint)ptr + 80452));
-            int num = Module1.FindeBuchungIndex(buchungsDocument, b);
+            global::ECTEngine.BuchungsDocument buchungsDocument = JournalAktionen.HoleBuchungsDocument(*(int*)((nint)bridge + 80452));
+            int index = JournalAktionen.FindeBuchungIndex(buchungsDocument, b);
             // A booking that can no longer be found in the document is ignored without any
             // message.
-            if (num < 0)
+            if (index < 0)
             {
                 global::System.GC.KeepAlive(this);
                 return;
             }
-            global::System.Collections.Generic.List<global::ECTEngine.Buchung> buchungen = buchungsDocument.Buchungen;
             // The disposal is handed the document's own instance at that index rather than the
             // passed-in object. No journal refresh is triggered here.
-            Module1.ECTBridge_FuehreAfaAbgang(ptr, buchungen[num]);
+            JournalAktionen.ECTBridge_FuehreAfaAbgang(bridge, buchungsDocument.Buchungen[index]);
             global::System.GC.KeepAlive(this);
         }
         else

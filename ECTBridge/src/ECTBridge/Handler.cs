@@ -18,17 +18,17 @@ namespace ECTBridge
 
         public unsafe void OnBearbeiten(global::ECTEngine.Buchung b)
         {
-            CEasyCashDocBridge* ptr = (CEasyCashDocBridge*)(void*)m_pBridge;
-            if (ptr == null)
+            CEasyCashDocBridge* bridge = (CEasyCashDocBridge*)m_pBridge;
+            if (bridge == null)
             {
                 global::System.GC.KeepAlive(this);
                 return;
             }
             // Here the booking is located by IndexOf on the list, not by FindeBuchungIndex.
-            int num = Module1.HoleBuchungsDocument(*(int*)((nint)ptr + 80452)).Buchungen.IndexOf(b);
-            if (num >= 0)
+            int index = JournalAktionen.HoleBuchungsDocument(*(int*)((nint)bridge + 80452)).Buchungen.IndexOf(b);
+            if (index >= 0)
             {
-                Module1.ECT_ShowBuchungBearbeitenDialog(ptr, num, (HWND__*)m_hwnd);
+                JournalAktionen.ECT_ShowBuchungBearbeitenDialog(bridge, index, (HWND__*)m_hwnd);
                 // The open journal is refreshed whenever the booking was found, whatever result
                 // the dialog returns.
                 global::ECTViews.Journal.JournalHost.AktualisiereOffenesJournal(null);
@@ -38,16 +38,16 @@ namespace ECTBridge
 
         public unsafe void OnUmwandeln(global::ECTEngine.Buchung b, int nVorlagenSlot)
         {
-            CEasyCashDocBridge* ptr = (CEasyCashDocBridge*)(void*)m_pBridge;
-            if (ptr == null)
+            CEasyCashDocBridge* bridge = (CEasyCashDocBridge*)m_pBridge;
+            if (bridge == null)
             {
                 global::System.GC.KeepAlive(this);
                 return;
             }
-            int num = Module1.HoleBuchungsDocument(*(int*)((nint)ptr + 80452)).Buchungen.IndexOf(b);
-            if (num >= 0)
+            int index = JournalAktionen.HoleBuchungsDocument(*(int*)((nint)bridge + 80452)).Buchungen.IndexOf(b);
+            if (index >= 0)
             {
-                Module1.ECT_ShowBuchungUmwandelnDialog(ptr, num, nVorlagenSlot, (HWND__*)m_hwnd);
+                JournalAktionen.ECT_ShowBuchungUmwandelnDialog(bridge, index, nVorlagenSlot, (HWND__*)m_hwnd);
                 global::ECTViews.Journal.JournalHost.AktualisiereOffenesJournal(null);
             }
             global::System.GC.KeepAlive(this);
@@ -55,13 +55,13 @@ namespace ECTBridge
 
         public unsafe void OnLoeschenMehrere(global::System.Collections.Generic.IList<global::ECTEngine.Buchung> buchungen)
         {
-            CEasyCashDocBridge* cEasyCashDocBridge = (CEasyCashDocBridge*)(void*)m_pBridge;
-            if (cEasyCashDocBridge == null)
+            CEasyCashDocBridge* bridge = (CEasyCashDocBridge*)m_pBridge;
+            if (bridge == null)
             {
                 global::System.GC.KeepAlive(this);
                 return;
             }
-            if (Module1.ECTBridge_LoescheBuchungenMitGruppenAbfrage(cEasyCashDocBridge, buchungen))
+            if (JournalAktionen.ECTBridge_LoescheBuchungenMitGruppenAbfrage(bridge, buchungen))
             {
                 global::ECTViews.Journal.JournalHost.AktualisiereOffenesJournal(null);
             }
@@ -70,13 +70,13 @@ namespace ECTBridge
 
         public unsafe void OnKopieren(global::ECTEngine.Buchung b)
         {
-            CEasyCashDocBridge* ptr = (CEasyCashDocBridge*)(void*)m_pBridge;
-            if (ptr == null)
+            CEasyCashDocBridge* bridge = (CEasyCashDocBridge*)m_pBridge;
+            if (bridge == null)
             {
                 global::System.GC.KeepAlive(this);
                 return;
             }
-            global::ECTEngine.BuchungsDocument doc = Module1.HoleBuchungsDocument(*(int*)((nint)ptr + 80452));
+            global::ECTEngine.BuchungsDocument doc = JournalAktionen.HoleBuchungsDocument(*(int*)((nint)bridge + 80452));
             global::ECTEngine.Buchung buchung = b.Clone();
             // A fresh Uuid keeps the copy apart from the original, also in the saved file.
             buchung.Uuid = global::System.Guid.NewGuid();
@@ -86,13 +86,13 @@ namespace ECTBridge
             doc.Buchungen.Add(buchung);
             // The index is taken right after Add, with no sort in between, so it refers to the end
             // of the list. It is then passed to the dialog after synchronisation.
-            int num = doc.Buchungen.IndexOf(buchung);
-            Module1.SynchronisiereDokument(ptr);
+            int index = doc.Buchungen.IndexOf(buchung);
+            JournalAktionen.SynchronisiereDokument(bridge);
             // If the dialog is cancelled, the copy is removed again.
-            if (Module1.ECT_ShowBuchungBearbeitenDialog(ptr, num, (HWND__*)m_hwnd) == 0)
+            if (JournalAktionen.ECT_ShowBuchungBearbeitenDialog(bridge, index, (HWND__*)m_hwnd) == 0)
             {
                 doc.Buchungen.Remove(buchung);
-                Module1.SynchronisiereDokument(ptr);
+                JournalAktionen.SynchronisiereDokument(bridge);
             }
             global::ECTViews.Journal.JournalHost.AktualisiereOffenesJournal(null);
             global::System.GC.KeepAlive(this);
@@ -100,25 +100,25 @@ namespace ECTBridge
 
         public unsafe void OnKopierenMitNeuerBelegnummer(global::ECTEngine.Buchung b)
         {
-            CEasyCashDocBridge* cEasyCashDocBridge = (CEasyCashDocBridge*)(void*)m_pBridge;
-            if (cEasyCashDocBridge == null)
+            CEasyCashDocBridge* bridge = (CEasyCashDocBridge*)m_pBridge;
+            if (bridge == null)
             {
                 global::System.GC.KeepAlive(this);
                 return;
             }
-            global::ECTEngine.BuchungsDocument buchungsDocument = Module1.HoleBuchungsDocument(*(int*)((nint)cEasyCashDocBridge + 80452));
+            global::ECTEngine.BuchungsDocument buchungsDocument = JournalAktionen.HoleBuchungsDocument(*(int*)((nint)bridge + 80452));
             global::ECTEngine.Buchung buchung = b.Clone();
             buchung.Uuid = global::System.Guid.NewGuid();
             buchung.EntferneGruppe();
-            // Art 0 selects the income counter; every other value selects the expense counter.
-            buchung.Belegnummer = ((buchung.Art != 0) ? buchungsDocument.LaufendeBelegnrAusgaben.ToString() : buchungsDocument.LaufendeBelegnrEinnahmen.ToString());
+            // Einnahme selects the income counter; every other value selects the expense counter.
+            buchung.Belegnummer = ((buchung.Art != global::ECTEngine.Buchungsart.Einnahme) ? buchungsDocument.LaufendeBelegnrAusgaben.ToString() : buchungsDocument.LaufendeBelegnrEinnahmen.ToString());
             buchungsDocument.Buchungen.Add(buchung);
-            int num = buchungsDocument.Buchungen.IndexOf(buchung);
-            Module1.SynchronisiereDokument(cEasyCashDocBridge);
-            if (Module1.ECT_ShowBuchungBearbeitenDialog(cEasyCashDocBridge, num, (HWND__*)m_hwnd) == 0)
+            int index = buchungsDocument.Buchungen.IndexOf(buchung);
+            JournalAktionen.SynchronisiereDokument(bridge);
+            if (JournalAktionen.ECT_ShowBuchungBearbeitenDialog(bridge, index, (HWND__*)m_hwnd) == 0)
             {
                 buchungsDocument.Buchungen.Remove(buchung);
-                Module1.SynchronisiereDokument(cEasyCashDocBridge);
+                JournalAktionen.SynchronisiereDokument(bridge);
             }
             global::ECTViews.Journal.JournalHost.AktualisiereOffenesJournal(null);
             global::System.GC.KeepAlive(this);
