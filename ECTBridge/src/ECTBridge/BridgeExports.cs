@@ -60,7 +60,7 @@ namespace ECTBridge
                 buchung.Art = Buchungsart.Einnahme;
                 buchung.BruttoBetrag = Betrag.AusCent(119000, 19000);
                 buchung.Datum = new DateTime(2024, 3, 15);
-                buchung.Konto = "ErlÃ¶se";
+                buchung.Konto = "Erlöse";
                 doc.Buchungen.Add(buchung);
                 // With only one income booking of 119000 cent, the income total must equal that
                 // gross amount.
